@@ -1,4 +1,5 @@
 using UnityEngine;
+using TELTATRA;
 using System.Collections.Generic;
 
 public class Card : MonoBehaviour {

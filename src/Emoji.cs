@@ -1,4 +1,5 @@
 using UnityEngine;
+using TELTATRA;
 using UnityEngine.UI;
 
 public class Emoji : MonoBehaviour

@@ -65,7 +65,7 @@ public class FBConnector
 		}
 		dict["friends"] = s + "";
 		
-		Game.game.server.post(dict, null, null);
+		Game.game.server.post(dict);
 	}
 
 	public static bool isLoggedInToFB()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using TELTATRA;
 using UnityEngine.UI;
 
 public class Hand

@@ -86,7 +86,7 @@ public class Notification : Popup {
         Notification n = o.GetComponent<Notification>();
         n.setMsg(msg, callB);
     }
-    public static Notification showMessage(string msg, Canvas canvas, NotifCallBack callB){
+    public static Notification showMessage(string msg, Canvas canvas, NotifCallBack callB = null){
     	GameObject g = (GameObject)Resources.Load("prefabs/Notif");
         GameObject o = Instantiate(g, canvas.transform);
         Notification n = o.GetComponent<Notification>();

@@ -493,7 +493,7 @@ public class Game : MonoBehaviour
             data["group"] = user.group + "";
 
 
-            server.post(data, null, null);
+            server.post(data);
         }
     }
 
@@ -504,7 +504,7 @@ public class Game : MonoBehaviour
         data["m"] = 16 + "";
         data["pid"] = gameData.pid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     public void sendOffline()
@@ -513,7 +513,7 @@ public class Game : MonoBehaviour
         data["m"] = 17 + "";
         data["pid"] = gameData.pid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
 
@@ -667,7 +667,7 @@ public class Game : MonoBehaviour
         data["m"] = 1 + "";
         data["pid"] = gameData.pid + "";
         data["stake"] = stake + "";
-        server.post(data, null, null);
+        server.post(data);
 
         this.waitingDelay = stake <= 0? 1 : 5;
         this.postedPlay = false;
@@ -680,7 +680,7 @@ public class Game : MonoBehaviour
         data["m"] = 4 + "";
         data["pid"] = gameData.pid + "";
 
-        server.post(data, null, null);
+        server.post(data);
         this.waitingDelay = 3;
         this.postedPlay = true;
     }
@@ -810,7 +810,7 @@ public class Game : MonoBehaviour
         data["m"] = 2 + "";
         data["pid"] = gameData.pid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     public void joinGame(int gid, int stake)
@@ -852,7 +852,7 @@ public class Game : MonoBehaviour
         data["pid"] = gameData.pid + "";
         data["gid"] = gid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     public void sendChatMessage(string msg)
@@ -862,7 +862,7 @@ public class Game : MonoBehaviour
         data["pid"] = gameData.pid + "";
         data["msg"] = msg;
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     void gotInvite(PVPMessage msg)
@@ -919,7 +919,7 @@ public class Game : MonoBehaviour
         data["stake"] = stake + "";
         data["gid"] = gid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     // --------------------- PLAY GAME -------------------
@@ -1006,7 +1006,7 @@ public class Game : MonoBehaviour
         data["pid"] = gameData.pid + "";
         data["friend"] = friend.pid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     public void acceptFriendRequest(PlayerData friend)
@@ -1016,7 +1016,7 @@ public class Game : MonoBehaviour
         data["pid"] = gameData.pid + "";
         data["friend"] = friend.pid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     public void rejectFriendRequest(PlayerData friend)
@@ -1026,7 +1026,7 @@ public class Game : MonoBehaviour
         data["pid"] = gameData.pid + "";
         data["friend"] = friend.pid + "";
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     public void getFriends(FDResultsDelegate callB)
@@ -1093,7 +1093,7 @@ public class Game : MonoBehaviour
         }
         data["friends"] = sids;
 
-        server.post(data, null, null);
+        server.post(data);
     }
 
     public void showFriendRequestNotification(PlayerData friend)
