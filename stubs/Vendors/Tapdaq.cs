@@ -1,0 +1,47 @@
+// Stands in for the Tapdaq ads SDK: the config loads at Init, a requested rewarded video is available at
+// once, and showing it stands for the watched ad (AdClosed).
+using System;
+
+namespace Tapdaq
+{
+    public class TDAdEvent
+    {
+        public string adType;
+        public string tag;
+        public string message;
+
+        public TDAdEvent(string adType, string tag, string message)
+        {
+            this.adType = adType;
+            this.tag = tag;
+            this.message = message;
+        }
+    }
+
+    public static class TDCallbacks
+    {
+        public static Action TapdaqConfigLoaded;
+        public static Action<TDAdEvent> AdAvailable;
+        public static Action<TDAdEvent> AdClosed;
+    }
+
+    public static class AdManager
+    {
+        public static void Init()
+        {
+            Console.WriteLine("Tapdaq config loaded");
+            TDCallbacks.TapdaqConfigLoaded?.Invoke();
+        }
+
+        public static void LoadRewardedVideo(string tag)
+        {
+            TDCallbacks.AdAvailable?.Invoke(new TDAdEvent("REWARD_AD", tag, "available"));
+        }
+
+        public static void ShowRewardVideo(string tag)
+        {
+            Console.WriteLine("Tapdaq rewarded video watched: " + tag);
+            TDCallbacks.AdClosed?.Invoke(new TDAdEvent("REWARD_AD", tag, "closed"));
+        }
+    }
+}
