@@ -1,0 +1,172 @@
+// Stands in for Unity's runtime services: Debug, Time, Input, Application, SystemInfo, Screen, PlayerPrefs,
+// Handheld, SceneManagement and the Social API (sign-in is not available here).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine(message);
+        public static void LogWarning(object message) => Console.WriteLine("WARNING: " + message);
+        public static void LogError(object message) => Console.WriteLine("ERROR: " + message);
+        public static void LogException(Exception e)
+        {
+            string trace = e.StackTrace ?? "";
+            int nl = trace.IndexOf('\n');
+            LogError(e.GetType().Name + ": " + e.Message + " " + (nl < 0 ? trace : trace.Substring(0, nl)).Trim());
+        }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+    }
+
+    public static class Time
+    {
+        public static float deltaTime { get; internal set; }
+        public static float time { get; internal set; }
+        public static int frameCount { get; internal set; }
+    }
+
+    public enum KeyCode { None = 0, Escape = 27 }
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+
+    public struct Touch
+    {
+        public int fingerId;
+        public Vector2 position;
+        public TouchPhase phase;
+    }
+
+    public static class Input
+    {
+        internal static bool mouseNext, mouseNow, mouseBefore;
+        internal static HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keysNow = new HashSet<KeyCode>();
+        public static Vector3 mousePosition { get; internal set; }
+        public static bool GetMouseButton(int button) => button == 0 && mouseNow;
+        public static bool GetMouseButtonDown(int button) => button == 0 && mouseNow && !mouseBefore;
+        public static bool GetMouseButtonUp(int button) => button == 0 && !mouseNow && mouseBefore;
+        public static bool GetKeyDown(KeyCode key) => keysNow.Contains(key);
+        public static Touch[] touches => new Touch[0];
+        public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
+
+        internal static void BeginFrame()
+        {
+            mouseNow = mouseNext;
+            keysNow = keysNext;
+            keysNext = new HashSet<KeyCode>();
+        }
+        internal static void EndFrame()
+        {
+            mouseBefore = mouseNow;
+            keysNow = new HashSet<KeyCode>();
+        }
+    }
+
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
+        Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
+        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
+        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+    }
+
+    public static class Application
+    {
+        internal static bool quitFlag;
+        public static RuntimePlatform platform => RuntimePlatform.Android;
+        public static bool isEditor => false;
+        public static string version => "1.0";
+        public static bool runInBackground;
+        public static SystemLanguage systemLanguage =>
+            (Environment.GetEnvironmentVariable("LANG") ?? "").StartsWith("fr", StringComparison.OrdinalIgnoreCase) ? SystemLanguage.French : SystemLanguage.English;
+        public static void Quit() { quitFlag = true; Debug.Log("Application.Quit"); }
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+    }
+
+    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+
+    public static class SystemInfo
+    {
+        public static DeviceType deviceType => DeviceType.Desktop;
+        public static string deviceUniqueIdentifier { get; internal set; } = "device";
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; internal set; } = 1080;
+        public static int height { get; internal set; } = 1920;
+        public static int sleepTimeout = SleepTimeout.SystemSetting;
+    }
+
+    public static class PlayerPrefs
+    {
+        static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
+        public static bool HasKey(string key) => prefs.ContainsKey(key);
+        public static void DeleteKey(string key) => prefs.Remove(key);
+        public static void DeleteAll() => prefs.Clear();
+        public static void Save() { }
+        public static void SetInt(string key, int value) => prefs[key] = value;
+        public static void SetFloat(string key, float value) => prefs[key] = value;
+        public static void SetString(string key, string value) => prefs[key] = value;
+        public static int GetInt(string key, int defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+    }
+
+    public static class Handheld
+    {
+        public static void Vibrate() => Debug.Log("Vibrate");
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            Runtime.sceneToLoad = sceneName;
+            return new AsyncOperation();
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public class AsyncOperation { }
+}
+
+namespace UnityEngine.SocialPlatforms
+{
+    public interface ILocalUser
+    {
+        string id { get; }
+        string userName { get; }
+        bool authenticated { get; }
+        void Authenticate(Action<bool> callback);
+    }
+
+    internal class LocalUser : ILocalUser
+    {
+        public string id => "";
+        public string userName => null;
+        public bool authenticated => false;
+        public void Authenticate(Action<bool> callback) => callback(false);
+    }
+}
+
+namespace UnityEngine
+{
+    public static class Social
+    {
+        public static SocialPlatforms.ILocalUser localUser { get; } = new SocialPlatforms.LocalUser();
+    }
+}
