@@ -88,6 +88,7 @@ static class Program
                 case "click": Click(w[1], w.Length > 2 ? int.Parse(w[2]) : 0); break;
                 case "type": Type(w[1], w.Length > 2 ? line.Trim().Split(' ', 3)[2] : ""); break;
                 case "key":
+                    if (w[1] != "escape") throw new Exception("the only key is escape");
                     Engine.PressKey(KeyCode.Escape);
                     Frame();
                     break;
