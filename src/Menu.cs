@@ -51,7 +51,7 @@ public class Menu : MonoBehaviour{
         SubMenu.history.Clear();
     }
     void setStartingPage(){
-    	int page = 0;
+    	int page = Game.stakes.Length - 1;
     	int chips = Game.game.gameData.cash;
         if(Game.hasPlayedTutorial()){
         	for(int i = 0; i < Game.stakes.Length; i++){
