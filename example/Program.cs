@@ -17,8 +17,8 @@ static class Program
     static readonly Stopwatch clock = Stopwatch.StartNew();
     static double last;
     static bool paused;
-    // Tests run the game's clock faster than the wall clock (HOST_SPEED, 1 when unset).
-    static readonly float speed = float.Parse(Environment.GetEnvironmentVariable("HOST_SPEED") ?? "1", CultureInfo.InvariantCulture);
+    // Tests run the game's clock faster than the wall clock: HOST_SPEED frames a tick (1 when unset).
+    static readonly int speed = int.Parse(Environment.GetEnvironmentVariable("HOST_SPEED") ?? "1");
 
     static void Main(string[] args)
     {
@@ -59,9 +59,9 @@ static class Program
         double wait = last + 1 / 30.0 - clock.Elapsed.TotalSeconds;
         if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
         double now = clock.Elapsed.TotalSeconds;
-        float dt = (float)Math.Min(now - last, 1 / 3.0) * speed;
+        float dt = (float)Math.Min(now - last, 1 / 3.0);
         last = now;
-        if (!paused) Engine.Frame(dt);
+        for (int i = 0; i < speed && !paused; i++) Engine.Frame(dt);
     }
 
     static void Wait(double seconds)

@@ -252,6 +252,7 @@ public class Hand
             if (dealer.gamePhase == Dealer.GAME_PHASE_SETUP && !player.isSetup)
             {
                 player.isSetup = true;
+                player.isTurn = false;
                 player.sendDone();
             }
             else
