@@ -216,8 +216,8 @@ public class RulesTests
         {
             Assert.True(Localisation.needsTranslation(), "Localisation was used in English earlier in this process");
             Assert.NotEqual("You Got Booted!", Localisation.Translate("You Got Booted!"));
-            Assert.NotEqual("Name", Localisation.Translate("Name"));
-            Assert.Equal(Localisation.Translate("Name") + ": ", Localisation.Translate("Name: "));
+            Assert.NotEqual("Cash", Localisation.Translate("Cash"));
+            Assert.Equal(Localisation.Translate("Cash") + ": ", Localisation.Translate("Cash: "));
             Assert.Equal(Localisation.Translate("Play with Friends"), Localisation.Translate("PLAY WITH\nFRIENDS"));
             Assert.Equal("No such key", Localisation.Translate("No such key"));
 
