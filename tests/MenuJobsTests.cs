@@ -53,7 +53,7 @@ public class MenuJobsTests
     {
         using var rig = new Rig();
         Host h = rig.StartHost("dev-1");
-        h.Until("^button tutorialB$");
+        h.Until(@"^text nameLabel: Player\d+$");
         h.Do("click tutorialB");
         Shows("^text tutorialText: The player to get rid of all their cards first is the winner.", h.Until("^text tutorialText: "));
         List<string> played = new List<string>();
