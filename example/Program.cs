@@ -29,9 +29,9 @@ static class Program
         }
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+        Engine.SetDeviceId(args[1]);
         PlayerPrefs.SetString("server", args[0]);
         PlayerPrefs.SetString("version", Application.version);
-        Engine.SetDeviceId(args[1]);
         Engine.SetScreen(1080, 1920);
         Prefabs.Register();
         Scenes.Register();

@@ -81,7 +81,7 @@ public class MenuJobsTests
 
     // Job 10
     [Fact]
-    public void SoundSwitchSilencesClicksAndSwitchesAreKept()
+    public void SoundSwitchSilencesClicksAndSwitchesAreKeptAcrossStarts()
     {
         using var rig = new Rig();
         Host h = rig.StartHost("dev-1");
@@ -97,6 +97,11 @@ public class MenuJobsTests
         h.Until(@"\A(?![\s\S]*^button close$)");
         h.Do("click openSettings");
         Lacks("^button off", h.Until("^button on 2$"));
+        h.Do("click on 1");
+        h.Do("quit");
+        h = rig.StartHost("dev-1");
+        h.Until(@"^text nameLabel: Player\d+$");
+        Assert.DoesNotContain("Sound:", h.Do("click editName"));
     }
 
     // Job 11

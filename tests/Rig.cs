@@ -10,6 +10,8 @@ public sealed class Rig : IDisposable
 {
     static readonly string dir = AppContext.BaseDirectory;
     readonly List<Process> procs = new List<Process>();
+    // The player prefs of this rig's devices, in a folder of its own.
+    readonly string prefs = Directory.CreateTempSubdirectory("prefs").FullName;
     public string url;
 
     public Rig()
@@ -43,7 +45,7 @@ public sealed class Rig : IDisposable
         return port;
     }
 
-    static Process Start(string name, string args, Dictionary<string, string> env, Action<string> output)
+    Process Start(string name, string args, Dictionary<string, string> env, Action<string> output)
     {
         ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(dir, name), args)
         {
@@ -51,6 +53,7 @@ public sealed class Rig : IDisposable
         };
         psi.Environment["LANG"] = "en_US.UTF-8";
         psi.Environment["HOST_SPEED"] = "4";
+        psi.Environment["PLAYER_PREFS_DIR"] = prefs;
         if (env != null) foreach (var kv in env) psi.Environment[kv.Key] = kv.Value;
         Process p = Process.Start(psi);
         p.OutputDataReceived += (s, e) => { if (e.Data != null && output != null) output(e.Data); };
@@ -64,8 +67,9 @@ public sealed class Rig : IDisposable
     {
         foreach (Process p in procs)
         {
-            try { p.Kill(true); } catch (InvalidOperationException) { }
+            try { p.Kill(true); p.WaitForExit(); } catch (InvalidOperationException) { }
         }
+        Directory.Delete(prefs, true);
     }
 }
 

@@ -2,6 +2,9 @@
 // Handheld, SceneManagement and the Social API (sign-in is not available here).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -106,19 +109,27 @@ namespace UnityEngine
         public static int sleepTimeout = SleepTimeout.SystemSetting;
     }
 
+    // Kept in a file per device (SystemInfo.deviceUniqueIdentifier) in the folder PLAYER_PREFS_DIR (the temp
+    // folder's "playerprefs" when unset), read on first use and written at each change, as the device keeps them.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
-        public static bool HasKey(string key) => prefs.ContainsKey(key);
-        public static void DeleteKey(string key) => prefs.Remove(key);
-        public static void DeleteAll() => prefs.Clear();
-        public static void Save() { }
-        public static void SetInt(string key, int value) => prefs[key] = value;
-        public static void SetFloat(string key, float value) => prefs[key] = value;
-        public static void SetString(string key, string value) => prefs[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+        static Dictionary<string, object> prefs;
+        static string file => Path.Combine(Environment.GetEnvironmentVariable("PLAYER_PREFS_DIR") ?? Path.Combine(Path.GetTempPath(), "playerprefs"),
+            SystemInfo.deviceUniqueIdentifier + ".json");
+        static Dictionary<string, object> Prefs => prefs ??= !File.Exists(file) ? new Dictionary<string, object>() :
+            JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file))
+                .ToDictionary(p => p.Key, p => p.Value.ValueKind == JsonValueKind.Number ? (object)p.Value.GetInt32() : p.Value.GetString());
+        static void Write()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, JsonSerializer.Serialize(prefs));
+        }
+        public static bool HasKey(string key) => Prefs.ContainsKey(key);
+        public static void DeleteKey(string key) { Prefs.Remove(key); Write(); }
+        public static void SetInt(string key, int value) { Prefs[key] = value; Write(); }
+        public static void SetString(string key, string value) { Prefs[key] = value; Write(); }
+        public static int GetInt(string key, int defaultValue = 0) => Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
     }
 
     public static class Handheld
