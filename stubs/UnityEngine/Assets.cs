@@ -14,22 +14,16 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object Load(string path, Type type)
         {
-            if (type == null || type == typeof(GameObject) || type == typeof(Object))
+            if (type == null || type == typeof(GameObject))
             {
                 GameObject g = Runtime.Prefab(path);
                 if (g != null || type == typeof(GameObject)) return g;
             }
             if (loaded.TryGetValue((path, type), out Object o)) return o;
             string name = Path.GetFileName(path);
-            if (type == null || type == typeof(TextAsset) || type == typeof(Object))
-                foreach (string ext in new[] { "", ".txt", ".bytes", ".json", ".csv" })
-                {
-                    string file = Path.Combine(Engine.resourcesPath, path + ext);
-                    if (File.Exists(file)) return loaded[(path, type)] = new TextAsset(File.ReadAllText(file)) { name = name };
-                }
-            if (type == typeof(TextAsset)) return null;
-            Type t = type == null || type == typeof(Object) || type == typeof(Texture) ? typeof(Texture2D) : type;
-            o = (Object)Activator.CreateInstance(t, true);
+            string file = Path.Combine(Engine.resourcesPath, path);
+            if (type == null && File.Exists(file)) return loaded[(path, type)] = new TextAsset(File.ReadAllText(file)) { name = name };
+            o = (Object)Activator.CreateInstance(type ?? typeof(Texture2D), true);
             o.name = name;
             return loaded[(path, type)] = o;
         }
@@ -57,10 +51,8 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, name = texture == null ? "" : texture.name };
+            new Sprite { name = texture == null ? "" : texture.name };
     }
 
     public class Shader : Object
@@ -83,25 +75,18 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material mat;
-        public Material material
-        {
-            get => mat ?? (mat = new Material(Shader.Find("Standard")));
-            set => mat = value;
-        }
+        public Material material => mat ?? (mat = new Material(Shader.Find("Standard")));
     }
 
     public class MeshRenderer : Renderer { }
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
-        public void Play() => Debug.Log("Sound: " + (clip == null ? "" : clip.name));
         public void PlayOneShot(AudioClip clip) => Debug.Log("Sound: " + (clip == null ? "" : clip.name));
     }
 
     public class Animator : Behaviour
     {
-        public string state;
-        public void Play(string stateName) => state = stateName;
+        public void Play(string stateName) { }
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         public float fieldOfView = 60;
         public float nearClipPlane = 0.3f;
-        [Obsolete("Use Camera.fieldOfView instead.")] public float fov { get => fieldOfView; set => fieldOfView = value; }
+        [Obsolete("Use Camera.fieldOfView instead.")] public float fov => fieldOfView;
         public float aspect => (float)Screen.width / Screen.height;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -17,15 +17,10 @@ namespace UnityEngine
         {
             get
             {
-                Camera first = null;
                 foreach (GameObject r in Runtime.roots)
                     foreach (Camera c in r.GetComponentsInChildren<Camera>())
-                    {
-                        if (!c.enabled) continue;
                         if (c.go.tag == "MainCamera") return c;
-                        if (first == null) first = c;
-                    }
-                return first;
+                return null;
             }
         }
 
@@ -63,16 +58,14 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider == null ? null : collider.transform;
     }
 
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         public bool enabled = true;
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        internal virtual bool Hit(Ray ray, out float distance) { distance = 0; return false; }
+        public abstract Bounds bounds { get; }
+        internal abstract bool Hit(Ray ray, out float distance);
     }
 
     public class BoxCollider : Collider
@@ -128,7 +121,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = new RaycastHit();
@@ -141,7 +133,7 @@ namespace UnityEngine
                 if (c.Hit(ray, out float d) && d <= maxDistance && (!any || d < hitInfo.distance))
                 {
                     any = true;
-                    hitInfo = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
+                    hitInfo = new RaycastHit { collider = c, distance = d };
                 }
             }
             return any;

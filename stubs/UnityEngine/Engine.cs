@@ -128,7 +128,6 @@ namespace UnityEngine
             {
                 contexts.RemoveAt(contexts.Count - 1);
                 if (asAsset) foreach (GameObject g in made) { g.asset = true; roots.Remove(g); }
-                else if (contexts.Count > 0) contexts[contexts.Count - 1].AddRange(made);
             }
             return root;
         }
@@ -151,21 +150,18 @@ namespace UnityEngine
             return prefabAssets[path] = g;
         }
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldSpace)
+        internal static Object Instantiate(Object original, Transform parent)
         {
-            GameObject src = original as GameObject ?? (original as Component)?.go;
-            if (src == null || src.builder == null)
-                throw new NotSupportedException("Instantiate: only prefabs from Resources.Load can be copied here (" + original + ")");
-            GameObject g;
+            GameObject src = (GameObject)original, g;
             try
             {
                 g = Build(src.builder, false);
                 g.builder = src.builder;
                 g.name = src.name + "(Clone)";
-                if (parent != null) g.tr.SetParent(parent, worldSpace);
+                if (parent != null) g.tr.SetParent(parent, false);
             }
             finally { EndBuild(); }
-            return original is Component c ? g.GetComponent(c.GetType()) : g;
+            return g;
         }
 
         internal static void LoadSceneNow(string name)
@@ -179,28 +175,15 @@ namespace UnityEngine
 
         internal static void DestroyNow(Object o)
         {
-            if (o.destroyed) return;
-            if (o is GameObject g)
-            {
-                List<Behaviour> all = new List<Behaviour>();
-                CollectBehaviours(g, all);
-                foreach (Behaviour b in all) if (b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
-                foreach (Behaviour b in all) if (b.awoken) Send(b, "OnDestroy");
-                if (g.destroyed) return;
-                MarkDestroyed(g);
-                if (g.tr.parentT != null) g.tr.parentT.kids.Remove(g.tr); else roots.Remove(g);
-            }
-            else if (o is Component c)
-            {
-                if (c is Behaviour b)
-                {
-                    if (b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
-                    if (b.awoken) Send(b, "OnDestroy");
-                }
-                Forget(c);
-                c.go.comps.Remove(c);
-            }
-            else o.destroyed = true;
+            GameObject g = (GameObject)o;
+            if (g.destroyed) return;
+            List<Behaviour> all = new List<Behaviour>();
+            CollectBehaviours(g, all);
+            foreach (Behaviour b in all) if (b.onEnabled) { b.onEnabled = false; Send(b, "OnDisable"); }
+            foreach (Behaviour b in all) if (b.awoken) Send(b, "OnDestroy");
+            if (g.destroyed) return;
+            MarkDestroyed(g);
+            if (g.tr.parentT != null) g.tr.parentT.kids.Remove(g.tr); else roots.Remove(g);
         }
 
         static void CollectBehaviours(GameObject g, List<Behaviour> all)
@@ -274,10 +257,7 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
             foreach (Pending p in invokes.ToArray())
             {
-                if (p.at > Time.time || !invokes.Remove(p)) continue;
-                MethodInfo mi = Method(p.owner.GetType(), p.method, 0);
-                if (mi == null) Debug.LogError("Trying to Invoke method: " + p.owner.GetType().Name + "." + p.method + " couldn't be called.");
-                else Send(p.owner, p.method);
+                if (p.at <= Time.time && invokes.Remove(p)) Send(p.owner, p.method);
             }
             foreach (MonoBehaviour m in snap) if (m.started && Running(m)) Send(m, "LateUpdate");
             foreach (var d in destroyQueue.ToArray())
@@ -304,8 +284,7 @@ namespace UnityEngine
             {
                 Canvas c = r.GetComponent<Canvas>();
                 if (c == null || !(r.tr is RectTransform rt)) continue;
-                UI.CanvasScaler cs = r.GetComponent<UI.CanvasScaler>();
-                float s = cs == null ? 1 : cs.Factor();
+                float s = r.GetComponent<UI.CanvasScaler>().Factor();
                 rt.localRotation = Quaternion.identity;
                 rt.localScale = new Vector3(s, s, s);
                 rt.anchorMin = rt.anchorMax = Vector2.zero;

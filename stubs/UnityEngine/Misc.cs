@@ -11,7 +11,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("WARNING: " + message);
         public static void LogError(object message) => Console.WriteLine("ERROR: " + message);
         public static void LogException(Exception e)
         {
@@ -29,25 +28,22 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None = 0, Escape = 27 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+    public enum KeyCode { Escape = 27 }
+    public enum TouchPhase { Ended, Canceled }
+    public enum DeviceOrientation { Unknown }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
 
     public static class Input
     {
-        internal static bool mouseNext, mouseNow, mouseBefore;
+        internal static bool mouseNext, mouseNow;
         internal static HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keysNow = new HashSet<KeyCode>();
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetMouseButton(int button) => button == 0 && mouseNow;
-        public static bool GetMouseButtonDown(int button) => button == 0 && mouseNow && !mouseBefore;
-        public static bool GetMouseButtonUp(int button) => button == 0 && !mouseNow && mouseBefore;
         public static bool GetKeyDown(KeyCode key) => keysNow.Contains(key);
         public static Touch[] touches => new Touch[0];
         public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
@@ -60,20 +56,13 @@ namespace UnityEngine
         }
         internal static void EndFrame()
         {
-            mouseBefore = mouseNow;
             keysNow = new HashSet<KeyCode>();
         }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { OSXEditor = 0, IPhonePlayer = 8, Android = 11 }
 
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
-    }
+    public enum SystemLanguage { Chinese, English, French, German, Italian, Japanese, Korean, Russian, Spanish, ChineseTraditional }
 
     public static class Application
     {
@@ -88,7 +77,7 @@ namespace UnityEngine
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum DeviceType { Handheld, Desktop }
 
     public static class SystemInfo
     {
@@ -161,7 +150,6 @@ namespace UnityEngine.SocialPlatforms
     {
         string id { get; }
         string userName { get; }
-        bool authenticated { get; }
         void Authenticate(Action<bool> callback);
     }
 
@@ -169,7 +157,6 @@ namespace UnityEngine.SocialPlatforms
     {
         public string id => "";
         public string userName => null;
-        public bool authenticated => false;
         public void Authenticate(Action<bool> callback) => callback(false);
     }
 }

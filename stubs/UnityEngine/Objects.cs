@@ -24,14 +24,11 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => Alive(o);
         public override bool Equals(object o) => o is Object u ? this == u : o == null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object obj) => Destroy(obj, 0);
         public static void Destroy(Object obj, float t) { if (Alive(obj)) Runtime.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (Alive(obj)) Runtime.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject g = target as GameObject ?? (target as Component)?.go;
@@ -39,12 +36,10 @@ namespace UnityEngine
             g.keep = true;
         }
 
-        public static Object Instantiate(Object original) => Runtime.Instantiate(original, null, false);
-        public static Object Instantiate(Object original, Transform parent) => Runtime.Instantiate(original, parent, false);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Runtime.Instantiate(original, parent, instantiateInWorldSpace);
+        public static Object Instantiate(Object original) => Runtime.Instantiate(original, null);
+        public static Object Instantiate(Object original, Transform parent) => Runtime.Instantiate(original, parent);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
 
         internal void Check()
         {
@@ -70,7 +65,6 @@ namespace UnityEngine
             tr.go = this;
             comps.Add(tr);
             Runtime.Created(this);
-            foreach (Type t in components) if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
         }
 
         public Transform transform { get { Check(); return tr; } }
@@ -87,16 +81,6 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Check();
-            if (type == typeof(RectTransform))
-            {
-                if (tr is RectTransform) return tr;
-                RectTransform rt = new RectTransform();
-                tr.CopyTo(rt);
-                tr.destroyed = true;
-                tr = rt;
-                comps[0] = rt;
-                return rt;
-            }
             Component c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             comps.Add(c);
@@ -112,13 +96,6 @@ namespace UnityEngine
             return null;
         }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public T[] GetComponents<T>()
-        {
-            Check();
-            List<T> list = new List<T>();
-            foreach (Component c in comps) if (c is T t && !c.destroyed) list.Add(t);
-            return list.ToArray();
-        }
         public T GetComponentInChildren<T>(bool includeInactive = false) { T[] a = GetComponentsInChildren<T>(includeInactive); return a.Length > 0 ? a[0] : default; }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -151,11 +128,7 @@ namespace UnityEngine
         public GameObject gameObject { get { Check(); return go; } }
         public Transform transform { get { Check(); return go.tr; } }
         public override string name { get => go.name; set => go.name = value; }
-        public Component GetComponent(Type type) { Check(); return go.GetComponent(type); }
         public T GetComponent<T>() { Check(); return go.GetComponent<T>(); }
-        public T[] GetComponents<T>() { Check(); return go.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { Check(); return go.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { Check(); return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { Check(); return go.GetComponentInParent<T>(); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { Check(); return go.GetComponentsInParent<T>(includeInactive); }
     }

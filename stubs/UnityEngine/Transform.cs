@@ -15,9 +15,8 @@ namespace UnityEngine
         internal Transform() { }
 
         public virtual Vector3 localPosition { get => lp; set => lp = value; }
-        public Quaternion localRotation { get => lr; set => lr = value; }
+        public Quaternion localRotation { set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -29,7 +28,6 @@ namespace UnityEngine
             get => parentT == null ? lr : parentT.rotation * lr;
             set => lr = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
 
         public Vector3 TransformPoint(Vector3 p)
@@ -53,8 +51,6 @@ namespace UnityEngine
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == (object)parentT) return;
@@ -88,18 +84,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public IEnumerator GetEnumerator() => new List<Transform>(kids).GetEnumerator();
-
-        internal void CopyTo(Transform t)
-        {
-            t.go = go;
-            t.parentT = parentT;
-            t.lr = lr;
-            t.ls = ls;
-            t.kids = kids;
-            foreach (Transform k in kids) k.parentT = t;
-            if (parentT != null) parentT.kids[parentT.kids.IndexOf(this)] = t;
-            t.localPosition = localPosition;
-        }
     }
 
     public sealed class RectTransform : Transform
@@ -136,22 +120,6 @@ namespace UnityEngine
         {
             get { Vector2 a = AnchorReference + anchoredPosition; return new Vector3(a.x, a.y, z); }
             set { anchoredPosition = (Vector2)value - AnchorReference; z = value.z; }
-        }
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(anchoredPosition.x, anchoredPosition.y, z);
-            set { anchoredPosition = value; z = value.z; }
-        }
-
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-            set
-            {
-                Vector2 d = value - offsetMin;
-                sizeDelta -= d;
-                anchoredPosition += Vector2.Scale(d, Vector2.one - pivot);
-            }
         }
         public Vector2 offsetMax
         {

@@ -21,8 +21,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (UnityAction c in calls.ToArray()) Call(() => c()); }
     }
 
@@ -30,8 +28,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in calls.ToArray()) Call(() => c(arg0)); }
     }
 }
@@ -59,16 +55,14 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
-        public ScaleMode uiScaleMode = ScaleMode.ConstantPixelSize;
-        public float scaleFactor = 1;
+        public enum ScaleMode { ScaleWithScreenSize }
+        public ScaleMode uiScaleMode;
         public Vector2 referenceResolution = new Vector2(800, 600);
         public float matchWidthOrHeight;
 
         // The scale that Unity's MatchWidthOrHeight screen match mode gives.
         internal float Factor()
         {
-            if (uiScaleMode == ScaleMode.ConstantPixelSize) return scaleFactor;
             float w = Mathf.Log(Screen.width / referenceResolution.x, 2), h = Mathf.Log(Screen.height / referenceResolution.y, 2);
             return Mathf.Pow(2, w + (h - w) * matchWidthOrHeight);
         }
@@ -90,14 +84,12 @@ namespace UnityEngine.UI
     {
         public virtual string text { get; set; } = "";
         public Font font;
-        public int fontSize = 14;
     }
 
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
         public bool preserveAspect;
-        public float fillAmount = 1;
     }
 
     public class Selectable : UIBehaviour
@@ -191,11 +183,5 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class LayoutGroup : UIBehaviour { }
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing;
-    }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class HorizontalLayoutGroup : UIBehaviour { }
 }

@@ -12,20 +12,17 @@ namespace UnityEngine
     {
         internal List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
     }
 
-    public class WWW : IDisposable
+    public class WWW
     {
         static readonly HttpClient client = new HttpClient();
         readonly Task task;
         byte[] body;
-        string failure;
 
         public WWW(string url) : this(url, (WWWForm)null) { }
         public WWW(string url, WWWForm form)
         {
-            this.url = url;
             HttpRequestMessage request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (form != null) request.Content = new FormUrlEncodedContent(form.fields);
             task = Send(request);
@@ -37,17 +34,13 @@ namespace UnityEngine
             {
                 using HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false);
                 body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
-            catch (Exception e) { failure = e.Message; }
+            catch (Exception) { }
         }
 
-        public string url { get; }
         public bool isDone => task.IsCompleted;
-        public string error => isDone ? failure : null;
         public byte[] bytes => isDone ? body ?? new byte[0] : new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
-        public void Dispose() { }
 
         public static string EscapeURL(string s) => HttpUtility.UrlEncode(s);
         public static string UnEscapeURL(string s) => HttpUtility.UrlDecode(s);

@@ -13,30 +13,22 @@ namespace Facebook.Unity
     public delegate void InitDelegate();
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET }
 
     public interface IResult
     {
-        string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
         string RawResult { get; }
-        bool Cancelled { get; }
     }
 
-    public interface ILoginResult : IResult
-    {
-        AccessToken AccessToken { get; }
-    }
+    public interface ILoginResult : IResult { }
 
     public interface IGraphResult : IResult { }
 
     class Result : ILoginResult, IGraphResult
     {
-        public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
         public string RawResult { get; set; }
-        public bool Cancelled { get; set; }
-        public AccessToken AccessToken { get; set; }
 
         public Result(JObject json)
         {
@@ -79,14 +71,14 @@ namespace Facebook.Unity
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
             {
                 Console.WriteLine("FB login cancelled (no FB_GRAPH file)");
-                callback(new Result(new JObject(new JProperty("cancelled", true))) { Cancelled = true });
+                callback(new Result(new JObject(new JProperty("cancelled", true))));
                 return;
             }
             graph = JObject.Parse(File.ReadAllText(file));
             var token = new AccessToken { UserId = (string)graph["id"], Permissions = permissions.ToList() };
             AccessToken.CurrentAccessToken = token;
             Console.WriteLine("FB logged in: " + token.UserId);
-            callback(new Result(new JObject(new JProperty("user_id", token.UserId))) { AccessToken = token });
+            callback(new Result(new JObject(new JProperty("user_id", token.UserId))));
         }
 
         // Answers "/me?…friends.limit(N)…" with the first page of friends, and a paging link ("…&after=K")
@@ -94,11 +86,6 @@ namespace Facebook.Unity
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
         {
             Console.WriteLine("FB API: " + query);
-            if (graph == null)
-            {
-                callback(new Result(new JObject()) { Error = "not logged in" });
-                return;
-            }
             Match lm = Regex.Match(query, @"limit[=(](\d+)"), am = Regex.Match(query, @"after=(\d+)");
             int limit = lm.Success ? int.Parse(lm.Groups[1].Value) : 2;
             int after = am.Success ? int.Parse(am.Groups[1].Value) : 0;

@@ -7,21 +7,19 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ProductUnavailable, PaymentDeclined, Unknown }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum ProductType { Consumable, NonConsumable }
+    public enum PurchaseFailureReason { PaymentDeclined }
+    public enum InitializationFailureReason { }
+    public enum PurchaseProcessingResult { Complete }
 
     public class ProductDefinition
     {
         public string id;
-        public ProductType type;
     }
 
     public class ProductMetadata
     {
         public string localizedPriceString = "";
-        public string localizedTitle = "";
         public string isoCurrencyCode = "";
         public decimal localizedPrice;
     }
@@ -32,20 +30,15 @@ namespace UnityEngine.Purchasing
         public ProductMetadata metadata = new ProductMetadata();
         public string receipt;
 
-        public Product(string id, ProductType type)
+        public Product(string id)
         {
-            definition = new ProductDefinition { id = id, type = type };
+            definition = new ProductDefinition { id = id };
         }
     }
 
     public class PurchaseEventArgs
     {
         public Product purchasedProduct;
-
-        public PurchaseEventArgs(Product product)
-        {
-            purchasedProduct = product;
-        }
     }
 
     public class ProductCollection
@@ -64,7 +57,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
     }
 
     public interface IStoreListener
@@ -88,7 +80,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.Add(new Product(id, type));
+            products.Add(new Product(id));
             return this;
         }
     }
@@ -116,11 +108,6 @@ namespace UnityEngine.Purchasing
             {
                 Console.WriteLine("IAP purchase unpaid: " + product.definition.id);
                 listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
-            }
-
-            public void InitiatePurchase(string productId)
-            {
-                InitiatePurchase(products.WithID(productId));
             }
         }
     }

@@ -6,15 +6,11 @@ namespace Tapdaq
 {
     public class TDAdEvent
     {
-        public string adType;
         public string tag;
-        public string message;
 
-        public TDAdEvent(string adType, string tag, string message)
+        public TDAdEvent(string tag)
         {
-            this.adType = adType;
             this.tag = tag;
-            this.message = message;
         }
     }
 
@@ -35,13 +31,13 @@ namespace Tapdaq
 
         public static void LoadRewardedVideo(string tag)
         {
-            TDCallbacks.AdAvailable?.Invoke(new TDAdEvent("REWARD_AD", tag, "available"));
+            TDCallbacks.AdAvailable?.Invoke(new TDAdEvent(tag));
         }
 
         public static void ShowRewardVideo(string tag)
         {
             Console.WriteLine("Tapdaq rewarded video watched: " + tag);
-            TDCallbacks.AdClosed?.Invoke(new TDAdEvent("REWARD_AD", tag, "closed"));
+            TDCallbacks.AdClosed?.Invoke(new TDAdEvent(tag));
         }
     }
 }
