@@ -24,10 +24,7 @@ public class MenuJobsTests
         string[] tables = { "Australia", "Japan", "France", "Germany", "Egypt", "Canada", "Russia", "England", "USA" };
         string[] prices = { "100", "500", "2 500", "10 000", "50 000", "100 000", "200 000", "500 000", "1 000 000" };
         for (int i = 0; i < tables.Length; i++) Shows("^text title: " + tables[i] + "\ntext price:  " + prices[i] + "$", s);
-        h.Do("wait 2");
-        s = h.Do("screen");
-        Shows("^button tutorialB$", s);
-        Lacks("^button playB", s);
+        Lacks("^button playB", h.Until("^button tutorialB$"));
     }
 
     // Job 2
@@ -38,7 +35,7 @@ public class MenuJobsTests
         Host h = rig.StartHost("dev-1");
         h.Until(@"^text nameLabel: Player\d+$");
         h.Do("click editName");
-        Shows(@"^input nameEditF: Player\d+$", h.Do("screen"));
+        h.Until(@"^input nameEditF: Player\d+$");
         h.Do("type nameEditF Zoe Q");
         Shows(@"^Msg:\{""m"":""7"".*""name"":""Zoe Q""", h.Do("click changeName"));
         h.WaitFor(@"^DResponse:\{""code""");
@@ -112,15 +109,14 @@ public class MenuJobsTests
         Host h = rig.StartHost("dev-1");
         h.Until(@"^text nameLabel: Player\d+$");
         h.Do("click openShop");
-        string s = h.Until("^button Buy 4$");
+        string s = h.Until("(?s)^text title: Starter Pack\ntext cash:  20 000\n.*^button Buy 4$");
         Shows("^text title: Pile of Cash\ntext cash:  5 000$", s);
         Shows("^text title: Bag of Cash\ntext cash:  25 000$", s);
         Shows("^text title: Vault of Cash\ntext cash:  100 000$", s);
-        Shows("^text title: Starter Pack\ntext cash:  20 000$", s);
-        Assert.Contains("IAP purchase failed: cash1", h.Do("click Buy 1"));
-        s = h.Do("wait 2") + "\n" + h.Do("screen");
+        s = h.Do("click Buy 1");
+        Assert.Contains("IAP purchase failed: cash1", s);
         Lacks(@"^Msg:\{""m"":""(7|24)""", s);
-        Shows("^text cash:  1 000$", s);
+        Shows("^text cash:  1 000$", h.Until("^button Buy 1$"));
     }
 
     // Job 12
