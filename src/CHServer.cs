@@ -36,9 +36,11 @@ public class CHServer {
     yield return www;
     Debug.Log("Locator Response:" + www.text);
     Debug.Log("Server:" + url);
-    url = www.text + "ChickenH/V1.0/server.php";
-    PlayerPrefs.SetString("server", url);
-    PlayerPrefs.SetString("version", Application.version);
+    if (string.IsNullOrEmpty(www.error)) {
+      url = www.text + "ChickenH/V1.0/server.php";
+      PlayerPrefs.SetString("server", url);
+      PlayerPrefs.SetString("version", Application.version);
+    }
     located = true;
   }
 
@@ -57,9 +59,15 @@ public class CHServer {
     WWW www = new WWW(url, form);
     yield return www;
     Debug.Log("Response:" + www.text);
-    string json = crypto.decrypt(www.text);
-    Debug.Log("DResponse:" + json);
-    jobj = new JSONObject(json, -2, false, false);
+    if (string.IsNullOrEmpty(www.error)) {
+      string json = crypto.decrypt(www.text);
+      Debug.Log("DResponse:" + json);
+      jobj = new JSONObject(json, -2, false, false);
+    } else {
+      // A failed request answers as the server answers a refused one.
+      Debug.LogError("Post failed: " + www.error);
+      jobj = new JSONObject(new Dictionary<string, string> { { "error", www.error } });
+    }
     Dictionary<string, string> ret = jobj.ToDictionary();
     if (callB != null) callB(ret, obj);
     if (callJB != null) callJB(jobj, obj);

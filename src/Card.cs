@@ -302,6 +302,7 @@ public class CardPosition {
   public CardPosition copy() {
     CardPosition cp = new CardPosition(position, rotation, scale);
     cp.delay = delay;
+    cp.isFaceUp = isFaceUp;
     return cp;
   }
 

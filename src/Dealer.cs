@@ -152,9 +152,13 @@ public class Dealer : MonoBehaviour {
             GAConnector.eventStartGame();
         }
 
-        Game.game.backEvent.AddListener(() => {
-            backButtonEvent();
-        });
+        Game.game.backEvent.AddListener(backButtonEvent);
+    }
+
+    void OnDestroy() {
+        if (Game.game != null) {
+            Game.game.backEvent.RemoveListener(backButtonEvent);
+        }
     }
 
     private void OnGUI() {
@@ -1419,6 +1423,7 @@ public class Dealer : MonoBehaviour {
     }
 
     private void showTMsg(string msg) {
+        CancelInvoke();
         tutorial.SetActive(true);
         tutorialText.text = msg;
         refreshTutorialTextSize();

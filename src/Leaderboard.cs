@@ -186,7 +186,9 @@ public class Leaderboard : MonoBehaviour
     {
         loadingData = true;
         spinner.gameObject.SetActive(true);
-        Game.game.getHighscores(gotResults, type, start, pageLimit);
+        // A page that comes back after the tab has changed is dropped.
+        int tab = type;
+        Game.game.getHighscores((list, count) => { if (tab == type) gotResults(list, count); }, type, start, pageLimit);
     }
 
     void gotResults(List<PlayerData> list, int _total)

@@ -48,6 +48,10 @@ public class Menu : MonoBehaviour{
     	if(Game.game != null && Game.game.currentMenu == this){
     		Game.game.currentMenu = null;
     	}
+    	if(Game.game != null){
+    		Game.game.loginEvent.RemoveListener(setStartingPage);
+    		Game.game.adsEvent.RemoveListener(refreshAdIndicator);
+    	}
         SubMenu.history.Clear();
     }
     void setStartingPage(){

@@ -150,6 +150,11 @@ public class SubMenu : MonoBehaviour
 		void closed ()
 		{
 				int c = history.IndexOf (this);
+				// A menu closed before its opening slide ended was never pushed, so only it goes.
+				if (c < 0) {
+						GameObject.Destroy (gameObject);
+						return;
+				}
 				// Removes and destroys this menu and every menu opened after it, working down from
 				// the top.
 				for (int i = history.Count - 1; i >= c; i--) {

@@ -176,7 +176,7 @@ public class Game : MonoBehaviour
 
     void OnApplicationPause(bool paused)
     {
-        if (paused != this.isAppPaused) {
+        if (paused != this.isAppPaused && gameData != null) {
             isAppPaused = paused;
 
             if (isAppPaused) {
@@ -214,7 +214,7 @@ public class Game : MonoBehaviour
 
         bool pgw = waitingGID >= 0;
 
-        if (isWaitingToJoinGame || pgw)
+        if ((isWaitingToJoinGame || pgw) && pvpServer != null)
         {
             if (!game.pvpServer.enabled)
             {
@@ -439,6 +439,11 @@ public class Game : MonoBehaviour
 
     void loginRes(Dictionary<string, string> data, object obj)
     {
+        if (data.ContainsKey("error"))
+        {
+            this.logingIn = false;
+            return;
+        }
         this.loggedIn = true;
         this.logingIn = false;
         this.friendsDataChanged = true;
@@ -878,10 +883,7 @@ public class Game : MonoBehaviour
 
     public void whoHasJoinedGame(int gid, FriendsListCallBack callb)
     {
-        if (callb != null)
-        {
-            jgCallBs.Add(callb);
-        }
+        jgCallBs.Add(callb);
 
         Dictionary<string, string> data = new Dictionary<string, string>();
         data["m"] = 3 + "";
@@ -905,7 +907,7 @@ public class Game : MonoBehaviour
 
         if (jgCallBs.Count > 0)
         {
-            jgCallBs[0].Invoke(players);
+            if (jgCallBs[0] != null) jgCallBs[0].Invoke(players);
             jgCallBs.RemoveAt(0);
         }
     }
@@ -1172,7 +1174,7 @@ public class Game : MonoBehaviour
         data["type"] = type + "";
 
         this.hsRCallB = callB;
-        server.post(data, getRankRes, null);
+        server.post(data, getRankRes, callB);
     }
 
     RankCallBack hsRCallB;
@@ -1181,7 +1183,7 @@ public class Game : MonoBehaviour
     {
         Debug.Log("Got HSR Rsult");
         int rank = int.Parse(data["rank"]);
-        if (hsRCallB != null)
+        if (hsRCallB != null && (object)hsRCallB == obj)
         {
             hsRCallB(rank);
             hsRCallB = null;
@@ -1392,7 +1394,7 @@ public class Game : MonoBehaviour
     public void openRatingLink()
     {
 
-        Social.localUser.Authenticate(ProcessSocialAuthentication);
+        Application.OpenURL("market://details?id=" + Application.identifier);
 
     }
 

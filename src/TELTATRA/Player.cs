@@ -412,10 +412,13 @@ namespace TELTATRA{
             if(than.isPickUp() && !c.isPickUp()){
                 return isBetter;
             }
-            if(than.isWild() || than.isSkip()){
+            if(c.isPickUp() && !than.isPickUp()){
                 return isWorse;
             }
-            if(c.isWild() || c.isSkip()){
+            if((than.isWild() || than.isSkip()) && !(c.isWild() || c.isSkip())){
+                return isWorse;
+            }
+            if((c.isWild() || c.isSkip()) && !(than.isWild() || than.isSkip())){
                 return isBetter;
             }
             if(c.cardType > than.cardType){
@@ -505,13 +508,13 @@ namespace TELTATRA{
                     }
                 }
                 foreach(Card c in table){
-                    if(c.cardType == n){
+                    if(c != null && c.cardType == n){
                         c.clearPairs();
                         return c;
                     }
                 }
                 foreach(Card c in tableHidden){
-                    if(c.cardType == n){
+                    if(c != null && c.cardType == n){
                         c.clearPairs();
                         return c;
                     }

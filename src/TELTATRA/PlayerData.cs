@@ -81,7 +81,7 @@ namespace TELTATRA {
 				pd.level = int.Parse(data["level"]);
 			}
 			if (data.ContainsKey("levelp")) {
-				pd.levelPercent = float.Parse(data["levelp"]);
+				pd.levelPercent = float.Parse(data["levelp"], System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if (data.ContainsKey("rr")) {
 				pd.rateReward = int.Parse(data["rr"]) > 0;
@@ -149,7 +149,7 @@ namespace TELTATRA {
 				level = int.Parse(data["level"]);
 			}
 			if (data.ContainsKey("levelp")) {
-				levelPercent = float.Parse(data["levelp"]);
+				levelPercent = float.Parse(data["levelp"], System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if (data.ContainsKey("rr")) {
 				rateReward = int.Parse(data["rr"]) > 0;

@@ -19,6 +19,7 @@ namespace UnityEngine
         static readonly HttpClient client = new HttpClient();
         readonly Task task;
         byte[] body;
+        string failure;
 
         public WWW(string url) : this(url, (WWWForm)null) { }
         public WWW(string url, WWWForm form)
@@ -34,13 +35,15 @@ namespace UnityEngine
             {
                 using HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false);
                 body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
-            catch (Exception) { }
+            catch (Exception e) { failure = e.Message; }
         }
 
         public bool isDone => task.IsCompleted;
         public byte[] bytes => isDone ? body ?? new byte[0] : new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
+        public string error => isDone ? failure : null;
 
         public static string EscapeURL(string s) => HttpUtility.UrlEncode(s);
         public static string UnEscapeURL(string s) => HttpUtility.UrlDecode(s);
