@@ -27,6 +27,22 @@ public class MenuJobsTests
         Lacks("^button playB", h.Until("^button tutorialB$"));
     }
 
+    // Job 1: the server goes away while the player waits for a table, and comes back.
+    [Fact]
+    public void LogsInAgainWhenTheServerComesBack()
+    {
+        using var rig = new Rig();
+        Host h = rig.StartHost("dev-1");
+        h.Until(@"^text nameLabel: Player\d+$");
+        h.Do("scroll scroll 0.111 0");
+        h.Until("^button playB$");
+        h.Do("click playB");
+        rig.StopServer();
+        Assert.DoesNotContain("at TELTATRA.Game.Update", h.Do("wait 2"));
+        rig.StartServer();
+        h.WaitFor(@"^DResponse:\{.*""pass""");
+    }
+
     // Job 2
     [Fact]
     public void ChangeNameShowsAndIsSaved()
@@ -73,7 +89,12 @@ public class MenuJobsTests
         Shows("^text nameText: Tutor 3$", s);
         Shows("^text placeText: 1st$", s);
         h.Do("click exit");
-        h.Until("^button openShop$");
+        // Back on a new menu, the game's events reach only the screens that are there.
+        h.WaitFor("^DResponse:\\{.*\"pass\"");
+        h.Until("^button showAd$");
+        string back = h.Do("click showAd") + h.Do("key escape");
+        Assert.DoesNotContain("MissingReferenceException", back);
+        Assert.Contains("Application.Quit", back);
     }
 
     // Job 10

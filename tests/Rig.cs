@@ -13,17 +13,31 @@ public sealed class Rig : IDisposable
     // The player prefs of this rig's devices, in a folder of its own.
     readonly string prefs = Directory.CreateTempSubdirectory("prefs").FullName;
     public string url;
+    readonly int http = FreePort(), pvp = FreePort();
+    Process server;
 
     public Rig()
     {
-        int http = FreePort(), pvp = FreePort();
         url = "http://127.0.0.1:" + http + "/";
-        procs.Add(Start("Server", http + " " + pvp, null, null));
+        StartServer();
+    }
+
+    // The server stand-in on this rig's ports; a stopped one starts afresh, its memory gone.
+    public void StartServer()
+    {
+        procs.Add(server = Start("Server", http + " " + pvp, null, null));
         for (int i = 0; i < 100; i++)
         {
             try { new TcpClient("127.0.0.1", http).Dispose(); return; } catch (SocketException) { Thread.Sleep(100); }
         }
         throw new Exception("the server stand-in did not start");
+    }
+
+    public void StopServer()
+    {
+        server.Kill(true);
+        server.WaitForExit();
+        procs.Remove(server);
     }
 
     // A host on this rig's server; env holds variables such as LANG or FB_GRAPH.

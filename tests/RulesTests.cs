@@ -136,6 +136,19 @@ public class RulesTests
         Assert.Equal("2", Types(p.getLowestPlayableCard(C(9))));
     }
 
+    // The computer keeps its best starting cards: a wild or skip above a number, a pick-up below it,
+    // and the same answer whichever of two cards is asked about first.
+    [Theory]
+    [InlineData(16, 5, -1)]
+    [InlineData(17, 7, 1)]
+    [InlineData(17, 17, 0)]
+    public void StartingCardsRankTheSameBothWays(int type, int than, int expected)
+    {
+        var rank = typeof(Player).GetMethod("isBetterStartingCard", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.Equal(expected, rank.Invoke(new Player(), new object[] { C(type), C(than) }));
+        Assert.Equal(-expected, rank.Invoke(new Player(), new object[] { C(than), C(type) }));
+    }
+
     [Theory]
     [InlineData(100, 0, 200)]
     [InlineData(100, 1, 150)]
@@ -150,7 +163,8 @@ public class RulesTests
     [Fact]
     public void PlayerDataFromTheServersFields()
     {
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        // A device that writes 0,25 reads the server's 0.25 all the same.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         PlayerData pd = PlayerData.fromData(new Dictionary<string, string> {
             ["pid"] = "42", ["name"] = "Ann", ["cash"] = "1500", ["winnings"] = "700", ["level"] = "3",
             ["levelp"] = "0.25", ["code"] = "abc", ["rr"] = "1", ["fbid"] = "555", ["user"] = "u42",
@@ -164,6 +178,7 @@ public class RulesTests
         PlayerData bot = PlayerData.fromData(new Dictionary<string, string> {
             ["pid"] = "100001", ["pic"] = "http%3A%2F%2Fa%2Fb.png", ["rr"] = "0" });
         Assert.Equal((null, 1, -1, -1, false, "http://a/b.png"), (bot.user, bot.level, bot.order, bot.rank, bot.rateReward, bot.pic));
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
     }
 
     [Fact]

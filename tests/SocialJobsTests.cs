@@ -56,8 +56,16 @@ public class SocialJobsTests
     public void FriendsPlayAtAHostedTable()
     {
         using var rig = new Rig();
-        Host b = rig.StartHost("dev-b", env: Fb("fbB", "Bob"));
+        Dictionary<string, string> bob = Fb("fbB", "Bob");
+        bob["HOST_SPEED"] = "1";
+        Host b = rig.StartHost("dev-b", env: bob);
         Australia(b);
+        // Back while the friends' table menu still slides in closes that menu alone.
+        b.Do("click friendsB");
+        b.WaitFor("^DResponse:\\{\"gid\"");
+        b.Do("wait 0.1");
+        b.Do("click backB");
+        Assert.Contains("button openShop", b.Until(@"\A(?![\s\S]*^button backB$)"));
         FriendsTable(b);
         b.Do("click fbB");
         b.Until("^text nameLabel: Bob$");
@@ -159,6 +167,12 @@ public class SocialJobsTests
         string profile = a.Until("^button closePopup$");
         Assert.Contains("text nameText: " + other.Substring(11), profile);
         Assert.DoesNotContain("button addFriend", profile);
+        // A tab picked before the last one's rank came back shows its own list.
+        a.Do("click closePopup");
+        a.stdin.WriteLine("click setGlobalTab\nclick setFriendsTab");
+        a.stdin.Flush();
+        a.WaitFor("^> done click setFriendsTab$");
+        a.Until("^text rank: 1\\.\ntext name: Player100$");
     }
 
     [Fact] // job 13
@@ -188,7 +202,7 @@ public class SocialJobsTests
         Host a = rig.StartHost("dev-a");
         Notice(a, ".*Rate us on the App Store!");
         a.Do("click tick");
-        a.WaitFor("^Failed to authenticate$");
+        a.WaitFor("^OpenURL: market://details\\?id=");
         a.Do("pause");
         Assert.Matches("Msg:\\{\"m\":\"7\",.*\"cash\":\"2000\",.*\"rr\":\"1\"", a.Do("resume"));
         a.Until("^text cash:  2 000$");
