@@ -481,12 +481,12 @@ public class Dealer : MonoBehaviour {
     private void adjustTable() {
         Camera c = Camera.main;
         float h = (table.position - c.transform.position).magnitude;
-        float aqxH = Mathf.Tan(c.fov * Mathf.Deg2Rad * 0.5f) * h * 2f;
-        float aqxw = aqxH * c.aspect;
-        aqxH = aqxH / 10;
-        aqxw = aqxw / 10;
-        float growY = (aqxH) / screenSize.y;
-        table.localScale = new Vector3(aqxw, 1, aqxH);
+        float viewHeight = Mathf.Tan(c.fov * Mathf.Deg2Rad * 0.5f) * h * 2f;
+        float viewWidth = viewHeight * c.aspect;
+        viewHeight = viewHeight / 10;
+        viewWidth = viewWidth / 10;
+        float growY = (viewHeight) / screenSize.y;
+        table.localScale = new Vector3(viewWidth, 1, viewHeight);
         int stake = game.stake;
         int st = Game.getStakeID(stake);
         if (st <= 0) {
@@ -499,28 +499,28 @@ public class Dealer : MonoBehaviour {
         float x = c.transform.position.y - t.position.y;
         float eSize = 0;
         float deepHeight = (oCardSPSize.y * 1.5f + cardGap * 2) + eSize;
-        Rect rect = new Rect(0, 0, aqxw, deepHeight);
+        Rect rect = new Rect(0, 0, viewWidth, deepHeight);
         rect.height *= growY;
         t.localScale = new Vector3(rect.width, 1, rect.height);
         Vector3 tp = getPointAt(new Vector3(screenSize.x / 2, deepHeight / 2, 0), x);
         t.position = tp;
         t.GetComponent<MeshRenderer>().material.mainTexture = pTexture;
         t = pads[1].transform;
-        rect = new Rect(0, 0, aqxw, deepHeight);
+        rect = new Rect(0, 0, viewWidth, deepHeight);
         rect.height *= growY;
         t.localScale = new Vector3(rect.width, 1, rect.height);
         tp = getPointAt(new Vector3(players[1].position.x, players[1].position.y, 0), x);
         t.position = tp;
         t.GetComponent<MeshRenderer>().material.mainTexture = pTexture;
         t = pads[2].transform;
-        rect = new Rect(0, 0, aqxw, deepHeight);
+        rect = new Rect(0, 0, viewWidth, deepHeight);
         rect.height *= growY;
         t.localScale = new Vector3(rect.width, 1, rect.height);
         tp = getPointAt(new Vector3(screenSize.x / 2, screenSize.y - deepHeight / 2, 0), x);
         t.position = tp;
         t.GetComponent<MeshRenderer>().material.mainTexture = pTexture;
         t = pads[3].transform;
-        rect = new Rect(0, 0, aqxw, deepHeight);
+        rect = new Rect(0, 0, viewWidth, deepHeight);
         rect.height *= growY;
         t.localScale = new Vector3(rect.width, 1, rect.height);
         tp = getPointAt(new Vector3(players[3].position.x, players[3].position.y, 0), x);
@@ -1257,20 +1257,20 @@ public class Dealer : MonoBehaviour {
     private void playerFinished(Player player) {
         player.finished = true;
         Debug.Log("Player finished (" + player.id + ")!");
-        int winningIndex = Economy.calculateWinnings(Game.game.currentGame.stake, place);
-        results.addResult(player.player.player, winningIndex);
+        int winnings = Economy.calculateWinnings(Game.game.currentGame.stake, place);
+        results.addResult(player.player.player, winnings);
         if (player.isPlayer) {
             if (!Game.game.currentGame.isTutorial()) {
-                Game.game.gameData.winnings += winningIndex;
-                Game.game.gameData.cash += winningIndex;
-                Game.game.gameData.updateStats(game.stake, winningIndex, place);
+                Game.game.gameData.winnings += winnings;
+                Game.game.gameData.cash += winnings;
+                Game.game.gameData.updateStats(game.stake, winnings, place);
                 Game.game.save();
-                GAConnector.sourceGameIncome(winningIndex);
-                GAConnector.eventGameResult(winningIndex);
+                GAConnector.sourceGameIncome(winnings);
+                GAConnector.eventGameResult(winnings);
             } else {
                 GAConnector.eventCompleteTutorial();
             }
-            Debug.Log("You Won:$" + winningIndex);
+            Debug.Log("You Won:$" + winnings);
             results.showResult(place + 1);
         }
         place++;

@@ -212,9 +212,9 @@ public class Game : MonoBehaviour
             this.keyDown = false;
         }
 
-        bool pgw = waitingGID >= 0;
+        bool waitingOnGame = waitingGID >= 0;
 
-        if ((isWaitingToJoinGame || pgw) && pvpServer != null)
+        if ((isWaitingToJoinGame || waitingOnGame) && pvpServer != null)
         {
             if (!game.pvpServer.enabled)
             {
@@ -226,7 +226,7 @@ public class Game : MonoBehaviour
             if (msg != null && msg.msg.StartsWith("Start")) {
                 startGame(msg.msg.Substring(5));
             } else {
-                if (pgw)
+                if (waitingOnGame)
                 {
                     if (postedPlay)
                     {

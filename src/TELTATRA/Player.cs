@@ -160,18 +160,18 @@ namespace TELTATRA{
                     }
                 }
             } else {
-                bool noTable = false;
+                bool hasTCards = false;
                 for(int i = 0; i < table.Length; i++){
                     Card c = table[i];
                     if(c != null){
-                        noTable = true;
+                        hasTCards = true;
                         if(c.cardID == cid){
                             crd = c;
                             break;
                         }
                     }
                 }
-                if(crd == null && noTable == false){
+                if(crd == null && hasTCards == false){
                     for(int i = 0; i < tableHidden.Length; i++){
                         Card c = tableHidden[i];
                         if(c != null && c.cardID == cid){
