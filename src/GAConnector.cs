@@ -10,7 +10,7 @@ public class GAConnector
 		GameAnalytics.NewResourceEvent(
 			GAResourceFlowType.Sink, 
 			"cash",
-			(float)stake,
+			stake,
 			"game",
 			"Stake:" + stake
 		);
@@ -21,7 +21,7 @@ public class GAConnector
 		GameAnalytics.NewResourceEvent(
 			GAResourceFlowType.Source, 
 			"cash",
-			(float)Economy.adReward,
+			Economy.adReward,
 			"Ad",
 			"rewarded"
 		);
@@ -32,7 +32,7 @@ public class GAConnector
 		GameAnalytics.NewResourceEvent(
 			GAResourceFlowType.Source, 
 			"cash",
-			(float)winnings,
+			winnings,
 			"game",
 			"Stake:" + Game.game.currentGame.stake
 		);

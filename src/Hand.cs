@@ -817,8 +817,8 @@ public class Hand
 
         if(scaler != null)
         {
-            float wr = (float)Screen.width / scaler.referenceResolution.x;
-            float hr = (float)Screen.height / scaler.referenceResolution.y;
+            float wr = Screen.width / scaler.referenceResolution.x;
+            float hr = Screen.height / scaler.referenceResolution.y;
             float mr = Mathf.Max(wr, hr);
 
             return s * mr;

@@ -32,13 +32,13 @@ public class TapDaqConnector
 
     public static void Start()
     {
-        Debug.Log((object)"Tapdaq start");
+        Debug.Log("Tapdaq start");
         Tapdaq.AdManager.Init();
     }
 
     public static void OnEnable()
     {
-        Debug.Log((object)"Tapdaq onEnable");
+        Debug.Log("Tapdaq onEnable");
         if (TapDaqConnector.configLoadedAddHandler == null)
         {
             TapDaqConnector.configLoadedAddHandler = TapDaqConnector.OnTapdaqConfigLoaded;
@@ -58,7 +58,7 @@ public class TapDaqConnector
 
     public static void OnDisable()
     {
-        Debug.Log((object)"Tapdaq onDisable");
+        Debug.Log("Tapdaq onDisable");
         // Removal caches its own delegates. .NET delegate equality compares method and target, so
         // these still remove the handlers added in OnEnable.
         if (TapDaqConnector.configLoadedRemoveHandler == null)
@@ -80,7 +80,7 @@ public class TapDaqConnector
 
     private static void OnTapdaqConfigLoaded()
     {
-        Debug.Log((object)"Tapdaq loaded");
+        Debug.Log("Tapdaq loaded");
         Tapdaq.AdManager.LoadRewardedVideo("rewarded");
     }
 
@@ -106,11 +106,11 @@ public class TapDaqConnector
 
     private static void OnAdAvailable(Tapdaq.TDAdEvent e)
     {
-        Debug.Log((object)"Ad Available");
+        Debug.Log("Ad Available");
         // Only the rewarded tag sets the flag. Other ads are just logged.
         if (e.tag == "rewarded")
         {
-            Debug.Log((object)("TD Ad TAG:" + e.tag));
+            Debug.Log("TD Ad TAG:" + e.tag);
             TapDaqConnector.adAvailable = true;
             Game.game.adsEvent.Invoke();
         }

@@ -875,7 +875,7 @@ public class Game : MonoBehaviour
         if (msg.isInvite())
         {
             GameObject go = (GameObject)Resources.Load("prefabs/Notif");
-            GameObject g = (GameObject)MonoBehaviour.Instantiate(go, currentMenu.canvas.transform);
+            GameObject g = MonoBehaviour.Instantiate(go, currentMenu.canvas.transform);
             Notification notif = g.GetComponent<Notification>();
             notif.setInvite(msg.inviteName, msg.inviteGiD, msg.inviteStake);
         }
@@ -1105,7 +1105,7 @@ public class Game : MonoBehaviour
             return;
         }
         GameObject go = (GameObject)Resources.Load("prefabs/Notif");
-        GameObject g = (GameObject)MonoBehaviour.Instantiate(go, currentMenu.canvas.transform);
+        GameObject g = MonoBehaviour.Instantiate(go, currentMenu.canvas.transform);
         Notification notif = g.GetComponent<Notification>();
         notif.setFriend(friend);
     }
