@@ -28,8 +28,7 @@ class AnimStep
 	
 	public static AnimStep Step(Card c, CardPosition p)
 	{
-		AnimStep astep = new AnimStep(c, p);
-		return astep;
+		return new AnimStep(c, p);
 	}
 
 	public static AnimStep StepSR(Card c, CardPosition p)

@@ -122,8 +122,7 @@ public class Card : MonoBehaviour {
   }
 
   public static float EXPLerp(float e, float p) {
-    float f = (Mathf.Pow(e, p) - 1)/(e-1);
-    return f;
+    return (Mathf.Pow(e, p) - 1)/(e-1);
   }
 
   private void init() {
@@ -146,16 +145,12 @@ public class Card : MonoBehaviour {
   }
 
   public void faceUp() {
-    Vector3 hold;
-    hold = transform.rotation.eulerAngles;
     Vector3 calc = (transform.rotation * Quaternion.Inverse(faceDownRotation())).eulerAngles;
     Vector3 sum = calc + faceUpRotation().eulerAngles;
     transform.rotation = Quaternion.Euler(sum);
   }
 
   public void faceDown() {
-    Vector3 hold;
-    hold = transform.rotation.eulerAngles;
     Vector3 calc = (transform.rotation * Quaternion.Inverse(faceUpRotation())).eulerAngles;
     Vector3 sum = calc + faceDownRotation().eulerAngles;
     transform.rotation = Quaternion.Euler(sum);
@@ -178,8 +173,7 @@ public class Card : MonoBehaviour {
   }
 
   public CardPosition getPosition() {
-    CardPosition cp = new CardPosition(transform.position, transform.rotation, transform.localScale);
-    return cp;
+    return new CardPosition(transform.position, transform.rotation, transform.localScale);
   }
 
   public void setPosition(CardPosition p, bool withArc = false) {

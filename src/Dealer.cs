@@ -1040,11 +1040,7 @@ public class Dealer : MonoBehaviour {
                 }
                 int tcp = tutorialPlayersCards[tutorialPlayerCardIdx];
                 if (tcp >= 0) {
-                    bool c2 = false;
                     if (card.cardType != tcp) {
-                        c2 = true;
-                    }
-                    if (c2) {
                         thePlayer.hand.adjustHand(true);
                         return false;
                     }

@@ -31,7 +31,6 @@ public class Emoji : MonoBehaviour
     		img.enabled = true;
 			emoji = Mathf.Max(0, Mathf.Min(sprites.Length -1, emoji));
 
-			Renderer renderer = GetComponent<Renderer>();
 			img.sprite = sprites[emoji];
 
 			scale = 0.001f;

@@ -33,10 +33,9 @@ public class EmojiPanel : MonoBehaviour
 		offsetMax.y = height;
 		panel.offsetMax = offsetMax ;
 
-		float h = height;
 		float padding = 10;
 
-		closeY = -h;
+		closeY = -height;
 		openY = -padding;
 
 		rt.anchoredPosition = new Vector2(0, closeY);

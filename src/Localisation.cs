@@ -122,8 +122,7 @@ public class Localisation
     {
         if(singleton == null)
         {
-            Localisation l = new Localisation();
-            singleton = l;
+            singleton = new Localisation();
         }
         return singleton;
     }

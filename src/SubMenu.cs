@@ -184,8 +184,6 @@ public class SubMenu : MonoBehaviour
 		{
 				GameObject prefab = (GameObject)Resources.Load ("prefabs/" + name);
 				
-				GameObject instance = GameObject.Instantiate (prefab, canvas.transform);
-
-				return instance;
+				return GameObject.Instantiate (prefab, canvas.transform);
 		}
 }

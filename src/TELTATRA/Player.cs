@@ -567,8 +567,7 @@ namespace TELTATRA{
             return np;
         }
         public bool isFinished(){
-            bool f = getHiddenTableCardCount() == 0 && hand.cards.Count == 0;
-            return f;
+            return getHiddenTableCardCount() == 0 && hand.cards.Count == 0;
         }
         public void setTurn(){
             if(!isTurn){
