@@ -15,8 +15,8 @@ public class Card : MonoBehaviour {
   public Card pair = null, pair2 = null, pair3 = null;
   public List<Card> pairs = new List<Card>();
   public Player target = null;
-  public int cardID = -1;
-  public int cardType = -1;
+  public int cardID = CARD_NONE;
+  public int cardType = CARD_NONE;
 
   public CardAnimDelegate endAnimDelegate;
 

@@ -435,7 +435,7 @@ public class Dealer : MonoBehaviour {
         players[psn - 1] = ps;
         psn = 0;
         for (; psn < players.Length; psn++) {
-            int np = (psn + 1) % 4;
+            int np = (psn + 1) % players.Length;
             players[psn].nextPlayer = players[np];
             if (psn != 0) {
                 players[psn].ppTrans = createPlayerIcon(players[psn]).GetComponent<RectTransform>();
@@ -642,7 +642,7 @@ public class Dealer : MonoBehaviour {
                 }
             } else {
                 int hidden = player.getHiddenTableCardCount();
-                if (hidden < 3) {
+                if (hidden < player.tableHidden.Length) {
                     Card c = nextCard();
                     CardPosition p = player.tableHPositions[hidden];
                     dealCardTo(c, p);
@@ -650,7 +650,7 @@ public class Dealer : MonoBehaviour {
                     player.tableHidden[hidden] = c;
                 } else {
                     int t = player.getTableCardCount();
-                    if (t < 3) {
+                    if (t < player.table.Length) {
                         Card c = nextCard();
                         CardPosition p = player.tablePositions[t];
                         c.faceUp();
@@ -665,7 +665,7 @@ public class Dealer : MonoBehaviour {
                         player.hand.giveCard(c);
                     }
                 }
-                dealPlayer = (dealPlayer + 1) % 4;
+                dealPlayer = (dealPlayer + 1) % players.Length;
                 Game.game.playDealSound();
             }
         }
@@ -690,7 +690,7 @@ public class Dealer : MonoBehaviour {
     private void positionCards() {
         calculateCardScale();
         calculateCardPositions();
-        for (int c = 0; c < 4; c++) {
+        for (int c = 0; c < players.Length; c++) {
             players[c].reposition();
         }
         positionDeck();
@@ -813,9 +813,9 @@ public class Dealer : MonoBehaviour {
         p.position.x -= oCardSPSize.y / 2 + cardGap;
         p.ppTrans.position = new Vector3(leftXPort, p.position.y - cardGap - oCardSPSize.x * 1.5f - ppGap - ppSize.y + ypo, 0);
         cS = getCardScale(oCardHeight);
-        for (np = 0; np < 4; np++) {
+        for (np = 0; np < players.Length; np++) {
             p = players[np];
-            for (int c = 0; c < 3; c++) {
+            for (int c = 0; c < p.tablePositions.Length; c++) {
                 Vector3 tp = getCardPosition(p, c);
                 tp.y -= cardThickness;
                 p.tableHPositions[c] = new CardPosition(tp, Card.faceDownRotation() * Quaternion.Euler(0, 0, p.rotation), cS);
@@ -923,9 +923,9 @@ public class Dealer : MonoBehaviour {
         card = createCard();
         card.setPosition(stackPosition, false);
 
-        for (int c = 0; c < 4; c++) {
+        for (int c = 0; c < players.Length; c++) {
             Player p = players[c];
-            for (int c2 = 0; c2 < 3; c2++) {
+            for (int c2 = 0; c2 < p.tablePositions.Length; c2++) {
                 card = createCard();
                 card.setPosition(p.tablePositions[c2], false);
                 card = createCard();
@@ -1227,7 +1227,7 @@ public class Dealer : MonoBehaviour {
             return true;
         }
         if (gamePhase == GAME_PHASE_PLAY) {
-            int count = 4;
+            int count = players.Length;
             Player lp = null;
             foreach (Player p in players) {
                 if (p.finished) {
@@ -1305,7 +1305,7 @@ public class Dealer : MonoBehaviour {
                 smallestCard = scard;
                 smallestP = p;
             }
-            np = (np + 1) % 4;
+            np = (np + 1) % players.Length;
         }
         smallestP.setTurn();
         setPlayersTurn(smallestP);
@@ -1317,7 +1317,7 @@ public class Dealer : MonoBehaviour {
             backgroundTime = DateTime.Now;
         } else {
             if (wasInBackground && thePlayer.isTurn) {
-                float msTaken = ((DateTime.Now.Ticks - backgroundTime.Ticks) / 10000f);
+                float msTaken = ((DateTime.Now.Ticks - backgroundTime.Ticks) / (float)TimeSpan.TicksPerMillisecond);
                 thePlayer.hand.adjustTimeLeft(-(msTaken / 1000f));
                 wasInBackground = false;
             }

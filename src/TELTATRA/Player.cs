@@ -26,7 +26,7 @@ namespace TELTATRA{
         public bool showingEmoji;
         public DateTime startTurnTime;
         public List<int> tutorialCards;
-        private int lastPlayedCard = -1;
+        private int lastPlayedCard = Card.CARD_NONE;
         private bool thinking;
         private float thinkDelay;
         private List<Card> startingCards;
@@ -49,7 +49,7 @@ namespace TELTATRA{
             if(hand != null){
                 hand.Clear();
             }
-            for(int i = 0; i < 3; i++){
+            for(int i = 0; i < table.Length; i++){
                 table[i] = null;
                 tableHidden[i] = null;
             }
@@ -67,7 +67,7 @@ namespace TELTATRA{
     	}
         int getCardCount(Card[] list){
     	    int n = 0;
-    	    for(int i = 0; i < 3; i++){
+    	    for(int i = 0; i < list.Length; i++){
     	    if(list[i] != null){
     	        n++;
                 }
@@ -75,7 +75,7 @@ namespace TELTATRA{
             return n;
         }
         public void reposition(){
-            for(int i = 0; i < 3; i++){
+            for(int i = 0; i < table.Length; i++){
                 Card c = table[i];
                 if(c != null){
                     c.animateMovement = false;
@@ -123,7 +123,7 @@ namespace TELTATRA{
             }
         }
         public bool doesOwnCard(Card card){
-            for(int i = 0; i < 3; i++){
+            for(int i = 0; i < table.Length; i++){
                 Card c = table[i];
                 if(c != null && c.cardID == card.cardID){
                     return true;
@@ -366,7 +366,7 @@ namespace TELTATRA{
                         sendPlayedCard(lc);
                         d.playCard(this, lc, 0);
                     } else {
-                        lastPlayedCard = -1;
+                        lastPlayedCard = Card.CARD_NONE;
                         sendPlayedCard(null);
                         d.pickUpStack(this, false);
                     }
@@ -439,7 +439,7 @@ namespace TELTATRA{
                 }
             } else {
                 bool hasTCards = false;
-                for(int i = 0; i < 3; i++){
+                for(int i = 0; i < table.Length; i++){
                     Card c = table[i];
                     if(c != null){
                         hasTCards = true;
@@ -447,7 +447,7 @@ namespace TELTATRA{
                     }
                 }
                 if(!hasTCards){
-                    for(int i = 0; i < 3; i++){
+                    for(int i = 0; i < tableHidden.Length; i++){
                         Card c = tableHidden[i];
                         if(c != null){
                             playableCards.Add(c);
@@ -586,7 +586,7 @@ namespace TELTATRA{
             if(!isTurn){
                 return 0;
             }
-            float diff = (DateTime.Now.Ticks - startTurnTime.Ticks)/10000f;
+            float diff = (DateTime.Now.Ticks - startTurnTime.Ticks)/(float)TimeSpan.TicksPerMillisecond;
             return diff/1000;
         }
         public bool hasPlayerTakenTooLong(){
