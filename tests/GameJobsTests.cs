@@ -44,7 +44,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void RandomTable() // job 4
+    public void RandomTable()
     {
         using var rig = new Rig();
         Host h = rig.StartHost("dev-1");
@@ -82,7 +82,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void TwoPlayersAtOneTable() // job 5
+    public void TwoPlayersAtOneTable()
     {
         using var rig = new Rig();
         Host a = rig.StartHost("dev-a"), b = rig.StartHost("dev-b");
@@ -91,7 +91,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void BootingASlowPlayer() // job 6
+    public void BootingASlowPlayer()
     {
         using var rig = new Rig();
         Host a = rig.StartHost("dev-a"), b = rig.StartHost("dev-b");
@@ -108,7 +108,7 @@ public class GameJobsTests
     }
 
     [Fact]
-    public void Emoji() // job 16
+    public void Emoji()
     {
         using var rig = new Rig();
         Host a = rig.StartHost("dev-a"), b = rig.StartHost("dev-b");

@@ -9,7 +9,6 @@ public class MenuJobsTests
 
     static void Lacks(string pattern, string screen) => Assert.DoesNotMatch(new Regex(pattern, RegexOptions.Multiline), screen);
 
-    // Job 1
     [Fact]
     public void StartAndLogIn()
     {
@@ -27,7 +26,7 @@ public class MenuJobsTests
         Lacks("^button playB", h.Until("^button tutorialB$"));
     }
 
-    // Job 1: the server goes away while the player waits for a table, and comes back.
+    // The server goes away while the player waits for a table, and comes back.
     [Fact]
     public void LogsInAgainWhenTheServerComesBack()
     {
@@ -43,7 +42,6 @@ public class MenuJobsTests
         h.WaitFor(@"^DResponse:\{.*""pass""");
     }
 
-    // Job 2
     [Fact]
     public void ChangeNameShowsAndIsSaved()
     {
@@ -60,7 +58,6 @@ public class MenuJobsTests
         rig.StartHost("dev-1").Until("^text nameLabel: Zoe Q$");
     }
 
-    // Job 3
     [Fact]
     public void TutorialPlaysTheAskedCardsToTheResults()
     {
@@ -97,7 +94,6 @@ public class MenuJobsTests
         Assert.Contains("Application.Quit", back);
     }
 
-    // Job 10
     [Fact]
     public void SoundSwitchSilencesClicksAndSwitchesAreKeptAcrossStarts()
     {
@@ -122,7 +118,6 @@ public class MenuJobsTests
         Assert.DoesNotContain("Sound:", h.Do("click editName"));
     }
 
-    // Job 11
     [Fact]
     public void ShopShowsProductsAndAnUnpaidBuyAddsNoCash()
     {
@@ -140,7 +135,6 @@ public class MenuJobsTests
         Shows("^text cash:  1 000$", h.Until("^button Buy 1$"));
     }
 
-    // Job 12
     [Fact]
     public void RewardedAdAddsCashAndSavesIt()
     {
@@ -153,7 +147,6 @@ public class MenuJobsTests
         Shows(@"^text text:  100 <sprite=0>$", s);
     }
 
-    // Job 15
     [Fact]
     public void FrenchSystemLanguageShowsFrenchMenu()
     {
@@ -168,7 +161,6 @@ public class MenuJobsTests
         Shows("^text adIndicator: Argent gratuit$", s);
     }
 
-    // Job 17
     [Fact]
     public void BackKeyClosesTheShopThenQuits()
     {
@@ -184,7 +176,6 @@ public class MenuJobsTests
         h.WaitFor(@"^Msg:\{""m"":""17""");
     }
 
-    // Job 18
     [Fact]
     public void TestSceneShowsResultsOfASamplePlayer()
     {

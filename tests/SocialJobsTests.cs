@@ -52,7 +52,7 @@ public class SocialJobsTests
         Post(rig, new() { ["m"] = "7", ["pid"] = p["pid"], ["code"] = p["code"], ["winnings"] = winnings + "", ["cash"] = p["cash"], ["stats"] = stats, ["rr"] = "0" });
     }
 
-    [Fact] // job 7
+    [Fact]
     public void FriendsPlayAtAHostedTable()
     {
         using var rig = new Rig();
@@ -96,7 +96,7 @@ public class SocialJobsTests
         b.Until("^button MSGB$");
     }
 
-    [Fact] // job 8
+    [Fact]
     public void FriendRequestsAndOnlineStates()
     {
         using var rig = new Rig();
@@ -138,7 +138,7 @@ public class SocialJobsTests
         a.Until("^button button$");
     }
 
-    [Fact] // job 9
+    [Fact]
     public void LeaderboardTabsPagesAndProfiles()
     {
         using var rig = new Rig();
@@ -175,7 +175,7 @@ public class SocialJobsTests
         a.Until("^text rank: 1\\.\ntext name: Player100$");
     }
 
-    [Fact] // job 13
+    [Fact]
     public void FacebookFriendsArriveByPages()
     {
         using var rig = new Rig();
@@ -194,7 +194,7 @@ public class SocialJobsTests
         a.Until("^text name: Bob$");
     }
 
-    [Fact] // job 14
+    [Fact]
     public void RatingTheAppPaysOnce()
     {
         using var rig = new Rig();

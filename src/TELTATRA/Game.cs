@@ -1430,4 +1430,4 @@ public class Game : MonoBehaviour
     }
 }
 
-} //namespace CH
+} //namespace TELTATRA
