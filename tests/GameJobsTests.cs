@@ -116,9 +116,9 @@ public class GameJobsTests
         a.Do("click MSGB");
         a.Until("^button emoji3$");
         Assert.Contains("Send Emoji: 3", a.Do("click emoji3"));
-        string own = Get(a.Do("screen"), @"^emoji 3 (\d+ \d+)$");
+        string own = Get(a.Until(@"^emoji 3 \d+ \d+$"), @"^emoji 3 (\d+ \d+)$");
         b.WaitFor("^Sound: emoji$");
-        string other = Get(b.Do("screen"), @"^emoji 3 (\d+ \d+)$");
+        string other = Get(b.Until(@"^emoji 3 \d+ \d+$"), @"^emoji 3 (\d+ \d+)$");
         Assert.NotEqual("", own);
         Assert.NotEqual("", other);
         Assert.NotEqual(own, other);
